@@ -2,7 +2,7 @@
    titled DWMain as stubs/user32.c finds it, and runs until stopped. Each WM_COPYDATA under tag
    "aCmd" (ASCII) or "wCmd" (UTF-16LE) is printed at once as one line, the tag and the text; the
    reply is 1 for a non-empty command under one of those tags, else 0. */
-#include "user32.c"
+#include "user32.c" /* the window address, full() and put16() */
 
 int main(void) {
   struct sockaddr_un a = {0};
