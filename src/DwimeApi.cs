@@ -36,10 +36,10 @@ public static class DwimeApi {
   public static bool SendCmdA(string cmd) {
     IntPtr h = FindWindow("Qt5QWindowToolSaveBits", "DWMain");
     if (h != IntPtr.Zero && IsWindow(h)) {
-      byte[] mask = Encoding.ASCII.GetBytes("aCmd");
+      byte[] tag = Encoding.ASCII.GetBytes("aCmd");
       // The four ASCII bytes are read as a little-endian Int32 to form the tag, so "aCmd" becomes
       // 0x646D4361; the receiver sees this value, not the text.
-      UIntPtr dwData = new UIntPtr((uint)BitConverter.ToInt32(mask, 0));
+      UIntPtr dwData = new UIntPtr((uint)BitConverter.ToInt32(tag, 0));
       // The trailing '\0' is counted in cbData, so the receiver gets a terminated string;
       // characters outside ASCII become '?'.
       byte[] bytes = Encoding.ASCII.GetBytes(cmd + '\0');
@@ -75,9 +75,9 @@ public static class DwimeApi {
   public static bool SendCmdW(string cmd) {
     IntPtr h = FindWindow("Qt5QWindowToolSaveBits", "DWMain");
     if (h != IntPtr.Zero && IsWindow(h)) {
-      byte[] mask = Encoding.ASCII.GetBytes("wCmd");
+      byte[] tag = Encoding.ASCII.GetBytes("wCmd");
       // Same packing as SendCmdA, with "wCmd" telling the receiver to read the data as UTF-16.
-      UIntPtr dwData = new UIntPtr((uint)BitConverter.ToInt32(mask, 0));
+      UIntPtr dwData = new UIntPtr((uint)BitConverter.ToInt32(tag, 0));
       // UTF-16 little-endian, so the terminator adds two bytes and cbData is always even.
       byte[] bytes = Encoding.Unicode.GetBytes(cmd + '\0');
       IntPtr lpData = Marshal.AllocHGlobal(bytes.Length);
